@@ -1,0 +1,45 @@
+using System;
+using EPMOfficeActiveX;
+
+namespace Host
+{
+    // Does the web page's part: asks the control whether it may be scripted, then calls one of its methods.
+    static class Program
+    {
+        static int Main(string[] args)
+        {
+            EPMOfficeActiveXControl control = new EPMOfficeActiveXControl();
+            Guid iid = typeof(IEPMOfficeActiveXControl).GUID;
+            int supported, enabled;
+            control.GetInterfaceSafetyOptions(ref iid, out supported, out enabled);
+            Console.WriteLine("Safety options: supported " + supported + ", enabled " + enabled);
+
+            if (args.Length == 0)
+            {
+                Console.Error.WriteLine("usage: Host IsInterfaceInstalled|PushActionsByValue|PushActionsByRef|OpenReport|InitializeBOEContext arguments...");
+                return 2;
+            }
+
+            string[] a = new string[10];
+            Array.Copy(args, 1, a, 0, Math.Min(args.Length - 1, a.Length));
+            try
+            {
+                switch (args[0])
+                {
+                    case "IsInterfaceInstalled": Console.WriteLine(control.IsInterfaceInstalled(a[0])); break;
+                    case "PushActionsByValue": Console.WriteLine(control.PushActionsByValue(a[0], a[1], a[2], a[3])); break;
+                    case "PushActionsByRef": Console.WriteLine(control.PushActionsByRef(a[0], a[1], a[2], a[3])); break;
+                    case "OpenReport": Console.WriteLine(control.OpenReport(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], a[8], a[9])); break;
+                    case "InitializeBOEContext": Console.WriteLine(control.InitializeBOEContext(a[0], a[1])); break;
+                    default: Console.Error.WriteLine("unknown method: " + args[0]); return 2;
+                }
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(e.Message);
+                return 1;
+            }
+            return 0;
+        }
+    }
+}
