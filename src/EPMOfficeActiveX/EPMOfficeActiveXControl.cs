@@ -82,10 +82,10 @@ namespace EPMOfficeActiveX
                 //Change this cursor to an hourglass
                 Cursor.Current = Cursors.WaitCursor;
  
+                object hostApp = null;
                 try
                 {
                     FPMXLClient.IEPMActiveX activeXCtrl;
-                    object hostApp;
                     string ensureVBEMsg = ProceedAction(interfaceName, out activeXCtrl, out hostApp);
                     if (!String.IsNullOrEmpty(ensureVBEMsg) && activeXCtrl == null)
                     {
@@ -116,19 +116,19 @@ namespace EPMOfficeActiveX
                         }
                     } while (retry);
 
-                    if (hostApp != null)
-                    {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
-                        hostApp = null;
-                        GC.Collect();
-                    }
-
                     return string.Empty;
                 }
                 finally
                 {
                     //Restore the cursor
                     Cursor.Current = oldCursor;
+
+                    if (hostApp != null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
+                        hostApp = null;
+                        GC.Collect();
+                    }
                 }
             }
         }
@@ -143,10 +143,10 @@ namespace EPMOfficeActiveX
                 //Change this cursor to an hourglass
                 Cursor.Current = Cursors.WaitCursor;
  
+                object hostApp = null;
                 try
                 {
                     FPMXLClient.IEPMActiveX activeXCtrl;
-                    object hostApp;
                     string ensureVBEMsg = ProceedAction(interfaceName, out activeXCtrl, out hostApp);
                     if (!String.IsNullOrEmpty(ensureVBEMsg) && activeXCtrl == null)
                     {
@@ -178,19 +178,19 @@ namespace EPMOfficeActiveX
                         }
                     } while (retry);
 
-                    if (hostApp != null)
-                    {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
-                        hostApp = null;
-                        GC.Collect();
-                    }
-
                     return string.Empty;
                 }
                 finally
                 {
                     //Restore the cursor
                     Cursor.Current = oldCursor;
+
+                    if (hostApp != null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
+                        hostApp = null;
+                        GC.Collect();
+                    }
                 }
             }
         }
@@ -204,10 +204,10 @@ namespace EPMOfficeActiveX
                 //Change this cursor to an hourglass
                 Cursor.Current = Cursors.WaitCursor;
  
+                object hostApp = null;
                 try
                 {
                     FPMXLClient.IEPMActiveX activeXCtrl;
-                    object hostApp;
                     string ensureVBEMsg = ProceedAction(interfaceName, out activeXCtrl, out hostApp);
                     if (!String.IsNullOrEmpty(ensureVBEMsg) && activeXCtrl == null)
                     {
@@ -238,18 +238,18 @@ namespace EPMOfficeActiveX
                         }
                     } while (retry);
 
-                    if (hostApp != null)
-                    {
-                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
-                        hostApp = null;
-                    }
-
                     return string.Empty;
                 }
                 finally
                 {
                     //Restore the cursor
                     Cursor.Current = oldCursor;
+
+                    if (hostApp != null)
+                    {
+                        System.Runtime.InteropServices.Marshal.ReleaseComObject(hostApp);
+                        hostApp = null;
+                    }
                 }
             }
         }
@@ -366,6 +366,11 @@ namespace EPMOfficeActiveX
         {
             string key = @"Software\Microsoft\Office\" + interfaceName + @"\Addins\" + _addInProgId;
             RegistryKey localMRegistryKey = Registry.CurrentUser.OpenSubKey(key);
+            if (localMRegistryKey == null)
+            {
+                // add-in might be machine wide
+                localMRegistryKey = Registry.LocalMachine.OpenSubKey(key);
+            }
             if (localMRegistryKey != null)
             {
                 try
