@@ -60,7 +60,7 @@ namespace EPMOfficeActiveX
             IEPMActiveX addinObject = (addin != null && addin.Connect) ? addin.Object as IEPMActiveX : null;
             if (addinObject == null)
             {
-                QuiOfficeApp(officeApp);
+                QuitOfficeApp(officeApp);
                 return GetCustomApplicationMessage("ADDIN_NOT_LOADED",
                     "The EPM add-in for Microsoft Office has not been loaded by the office application. " +
                     "Make sure the EPM add-in is installed on your computer and is correctly registered");

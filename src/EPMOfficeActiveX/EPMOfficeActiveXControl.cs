@@ -46,7 +46,7 @@ namespace EPMOfficeActiveX
             return (interfaceName != null) && interfaceName.Equals(OFFICE_DOCUMENT_TYPE.POWERPOINT.ToString(), StringComparison.InvariantCultureIgnoreCase);
         }
 
-        private void QuiOfficeApp(object officeApp)
+        private void QuitOfficeApp(object officeApp)
         {
             Microsoft.Office.Interop.Excel._Application excelApp = officeApp as Microsoft.Office.Interop.Excel._Application;
             if (excelApp != null)
