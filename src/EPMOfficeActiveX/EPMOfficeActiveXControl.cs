@@ -276,15 +276,15 @@ namespace EPMOfficeActiveX
             if (officeKey != null)   // Office is installed
             {
                 string key = @"Software\Microsoft\Office\" + interfaceName + @"\Addins\" + _addInProgId;
-                RegistryKey localMRegistryKey = Registry.CurrentUser.OpenSubKey(key);
-                if (localMRegistryKey == null)
+                RegistryKey addInRegistryKey = Registry.CurrentUser.OpenSubKey(key);
+                if (addInRegistryKey == null)
                 {
                     // add-in might be machine wide
-                    localMRegistryKey = Registry.LocalMachine.OpenSubKey(key);
+                    addInRegistryKey = Registry.LocalMachine.OpenSubKey(key);
                 }
-                if (localMRegistryKey != null)
+                if (addInRegistryKey != null)
                 {
-                    object loadBehaviorObject = localMRegistryKey.GetValue("LoadBehavior");
+                    object loadBehaviorObject = addInRegistryKey.GetValue("LoadBehavior");
                     if (loadBehaviorObject != null)
                     {
                         int loadBehavior = Convert.ToInt32(loadBehaviorObject);
@@ -297,7 +297,7 @@ namespace EPMOfficeActiveX
                             addInConfigured = true;
                         }
                     }
-                    localMRegistryKey.Close();
+                    addInRegistryKey.Close();
                 }
 
                 officeKey.Close();
@@ -365,17 +365,17 @@ namespace EPMOfficeActiveX
         private void ActivateAddin(string interfaceName, object officeApp)
         {
             string key = @"Software\Microsoft\Office\" + interfaceName + @"\Addins\" + _addInProgId;
-            RegistryKey localMRegistryKey = Registry.CurrentUser.OpenSubKey(key);
-            if (localMRegistryKey == null)
+            RegistryKey addInRegistryKey = Registry.CurrentUser.OpenSubKey(key);
+            if (addInRegistryKey == null)
             {
                 // add-in might be machine wide
-                localMRegistryKey = Registry.LocalMachine.OpenSubKey(key);
+                addInRegistryKey = Registry.LocalMachine.OpenSubKey(key);
             }
-            if (localMRegistryKey != null)
+            if (addInRegistryKey != null)
             {
                 try
                 {
-                    object loadBehaviorObject = localMRegistryKey.GetValue("LoadBehavior");
+                    object loadBehaviorObject = addInRegistryKey.GetValue("LoadBehavior");
                     if (loadBehaviorObject != null)
                     {
 
@@ -390,7 +390,7 @@ namespace EPMOfficeActiveX
                 }
                 finally
                 {
-                    localMRegistryKey.Close();
+                    addInRegistryKey.Close();
                 }
             }
         }
