@@ -20,17 +20,17 @@ namespace Host
                 return 2;
             }
 
-            string[] a = new string[10];
-            Array.Copy(args, 1, a, 0, Math.Min(args.Length - 1, a.Length));
+            string[] methodArgs = new string[10];
+            Array.Copy(args, 1, methodArgs, 0, Math.Min(args.Length - 1, methodArgs.Length));
             try
             {
                 switch (args[0])
                 {
-                    case "IsInterfaceInstalled": Console.WriteLine(control.IsInterfaceInstalled(a[0])); break;
-                    case "PushActionsByValue": Console.WriteLine(control.PushActionsByValue(a[0], a[1], a[2], a[3])); break;
-                    case "PushActionsByRef": Console.WriteLine(control.PushActionsByRef(a[0], a[1], a[2], a[3])); break;
-                    case "OpenReport": Console.WriteLine(control.OpenReport(a[0], a[1], a[2], a[3], a[4], a[5], a[6], a[7], a[8], a[9])); break;
-                    case "InitializeBOEContext": Console.WriteLine(control.InitializeBOEContext(a[0], a[1])); break;
+                    case "IsInterfaceInstalled": Console.WriteLine(control.IsInterfaceInstalled(methodArgs[0])); break;
+                    case "PushActionsByValue": Console.WriteLine(control.PushActionsByValue(methodArgs[0], methodArgs[1], methodArgs[2], methodArgs[3])); break;
+                    case "PushActionsByRef": Console.WriteLine(control.PushActionsByRef(methodArgs[0], methodArgs[1], methodArgs[2], methodArgs[3])); break;
+                    case "OpenReport": Console.WriteLine(control.OpenReport(methodArgs[0], methodArgs[1], methodArgs[2], methodArgs[3], methodArgs[4], methodArgs[5], methodArgs[6], methodArgs[7], methodArgs[8], methodArgs[9])); break;
+                    case "InitializeBOEContext": Console.WriteLine(control.InitializeBOEContext(methodArgs[0], methodArgs[1])); break;
                     default: Console.Error.WriteLine("unknown method: " + args[0]); return 2;
                 }
             }
